@@ -10,7 +10,8 @@ namespace IV_EFLC.Tests
         [Fact]
         public void ACollectedPickupComesBackOnlyAfterThePlayerHasBeen150Away()
         {
-            string[] lines = Play.Game("player 0 0 0\nwait 50\ncollect\nwait 50\nplayer 0 149 0\nwait 50\nplayer 0 150 0\nwait 50\nplayer 0 0 0\nwait 50\n",
+            string[] lines = Play.Game("player 0 0 0\nwait 50\ncollect\nwait 50\nplayer 0 149 0\nwait 50\nplayer 0 0 0\nwait 50\ncollect\n"
+                + "player 0 150 0\nwait 50\nplayer 0 0 0\nwait 50\n",
                 Ini("[P]\nWeapon=7\nX=0\nY=0\nZ=0\nAmmo=12\n"));
 
             Assert.Equal(new[] { "pickup 1 created: weapon 7 ammo 12 at (0, 0, 0)", "pickup 1 collected", "pickup 2 created: weapon 7 ammo 12 at (0, 0, 0)" },
