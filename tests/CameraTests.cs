@@ -8,10 +8,11 @@ namespace IV_EFLC.Tests
         [Fact]
         public void AimingTheCameraHidesHudAndRadarAndClosesThePhoneUntilLetGo()
         {
-            string[] lines = Play.Game("weapon Misc_Camera\nhold Aim\nwait 200\nrelease Aim\nwait 200\n");
+            string[] lines = Play.Game("weapon Misc_Camera\nhold Aim\nwait 200\nrelease Aim\nwait 200\nhold Aim\nwait 200\nweapon 7\nwait 200\n");
 
-            Assert.Equal(new[] { "call DISPLAY_HUD False", "call DISPLAY_RADAR False", "call DESTROY_MOBILE_PHONE", "call DISPLAY_HUD True", "call DISPLAY_RADAR True" },
-                lines.Where(line => line.StartsWith("call")));
+            // Switching to another weapon while still aiming shows them again too.
+            Assert.Equal(new[] { "call DISPLAY_HUD False", "call DISPLAY_RADAR False", "call DESTROY_MOBILE_PHONE", "call DISPLAY_HUD True", "call DISPLAY_RADAR True",
+                "call DISPLAY_HUD False", "call DISPLAY_RADAR False", "call DISPLAY_HUD True", "call DISPLAY_RADAR True" }, lines.Where(line => line.StartsWith("call")));
         }
 
         [Fact]

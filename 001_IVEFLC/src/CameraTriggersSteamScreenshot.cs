@@ -44,6 +44,7 @@ namespace IV_EFLC
         }
 
         private bool triggered = false;
+        private bool hudHidden = false;
 
         public CameraTriggersSteamScreenshot()
         {
@@ -88,6 +89,7 @@ namespace IV_EFLC
             {
                 // Hide HUD while aiming the camera (keyboard aim or controller LT)
                 bool ltPressed = Game.isGameKeyPressed(GameKey.Aim) | IsControllerLTPressed();
+                hudHidden = ltPressed;
                 if (ltPressed)
                 {
                     Function.Call("DISPLAY_HUD", false);
@@ -114,6 +116,13 @@ namespace IV_EFLC
                 {
                     triggered = false;
                 }
+            }
+            else if (hudHidden)
+            {
+                // Switching away from the camera while aiming shows HUD and radar again.
+                Function.Call("DISPLAY_HUD", true);
+                Function.Call("DISPLAY_RADAR", true);
+                hudHidden = false;
             }
         }
 
