@@ -20,17 +20,18 @@ namespace IV_EFLC.Tests
         }
 
         [Fact]
-        public void MovingReleasesTheHeldCarOnTheNextTick()
+        public void MovingReleasesTheHeldTruckOnTheNextTickThoughAnotherIsBehind()
         {
-            string[] lines = Play.Game(Stand + "car admiral 0 -8 0 0\nwait 100\nspeed 5\nwait 20\n", Ini("STOP_DURATION=10000"));
+            string[] lines = Play.Game(Stand + "car mule 0 -6 0 0\ncar admiral 0 -8.5 0 0\nwait 100\nspeed 5\nwait 20\n", Ini("STOP_DURATION=10000"));
 
-            Assert.Equal(new[] { "driver of vehicle 2: stand still for 10000 ms", "driver of vehicle 2: tasks cleared" }, Drivers(lines));
+            Assert.Equal(new[] { "driver of vehicle 2: stand still for 10000 ms", "vehicle 2 frozen", "driver of vehicle 2: tasks cleared", "vehicle 2 unfrozen" },
+                Drivers(lines));
         }
 
         [Fact]
-        public void ATruckIsHeldFromFurtherAwayAndFrozenUntilReleased()
+        public void ATruckIsHeldFromFurtherAwayAndFrozenUntilReleasedThoughThePlayerGetsOut()
         {
-            string[] lines = Play.Game(Stand + "car mule 0 -10.5 0 0\nwait 500\n", Ini("STOP_DURATION=300"));
+            string[] lines = Play.Game(Stand + "car mule 0 -10.5 0 0\nwait 100\nplayer 0 0 0\nwait 400\n", Ini("STOP_DURATION=300"));
 
             Assert.Equal(new[] { "driver of vehicle 2: stand still for 300 ms", "vehicle 2 frozen", "driver of vehicle 2: tasks cleared", "vehicle 2 unfrozen" },
                 Drivers(lines));

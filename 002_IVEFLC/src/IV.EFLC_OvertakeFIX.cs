@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -9,8 +10,8 @@ namespace IV_EFLC
 {
     /// <summary>
     /// Each tick while the player sits in a vehicle, finds the closest valid vehicle behind within
-    /// the gap for its type and makes its driver stand still; when none is found, the last stopped
-    /// vehicle is released.
+    /// the gap for its type and makes its driver stand still; the last stopped vehicle is released
+    /// once its time is up or the player moves.
     /// </summary>
     public class OvertakeFIX : Script
     {
@@ -64,7 +65,7 @@ namespace IV_EFLC
         {
             // On failure, TryParse writes 0 into the variable, so a bad entry zeroes the setting
             // as well as showing the message.
-            if (!float.TryParse(value, out variable))
+            if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out variable))
                 Game.DisplayText("Invalid value for variable in .ini file!");
         }
 
@@ -335,7 +336,7 @@ namespace IV_EFLC
             if (displayTextEnabled) Game.DisplayText($"Stopped time: {elapsedTime} ms. Model Hash: {(uint)lastStoppedVehicle.Model.Hash}");
 
             // While the player is still stopped, the hold lasts STOP_DURATION; once the player
-            // moves, the vehicle is released on the next tick that finds no target.
+            // moves, the vehicle is released on the next tick.
             if (playerStopped && elapsedTime < STOP_DURATION) return;
 
             int modelHash = lastStoppedVehicle.Model.Hash;
@@ -344,10 +345,10 @@ namespace IV_EFLC
             if (driver?.Exists() == true)
             {
                 driver.Task.ClearAll();
-                // Only trucks are frozen in StopVehicle, but clearing the flag on any vehicle is
-                // harmless; if the driver no longer exists, the flag is left as it was.
-                lastStoppedVehicle.FreezePosition = false;
             }
+            // Only trucks are frozen in StopVehicle, but clearing the flag on any vehicle is
+            // harmless; it is cleared even if the driver no longer exists.
+            lastStoppedVehicle.FreezePosition = false;
 
             lastStoppedVehicle = null;
             // Both flags stay false until the player's speed rises above 0.1, so the same stop
@@ -373,7 +374,8 @@ namespace IV_EFLC
         {
             try
             {
-                if (!Player.Character.isInVehicle()) return;
+                // On foot, a vehicle still held is released once its time is up.
+                if (!Player.Character.isInVehicle()) { UnfreezeVehicle(true); return; }
 
                 Vehicle playerVeh = Player.Character.CurrentVehicle;
                 if (playerVeh == null || !playerVeh.Exists()) return;
@@ -405,8 +407,8 @@ namespace IV_EFLC
                     }
                 }
 
-                // While stopped, the vehicle just frozen is ignored for the full delay, so
-                // FindVehicle returns null and UnfreezeVehicle gets the chance to check its timer.
+                // While stopped, the vehicle just frozen is ignored for the full delay, so it is not
+                // stopped again while UnfreezeVehicle checks its timer.
                 int recognitionDelay = playerStopped ? RECOGNITION_DELAY : 1;
 
                 var vehicleToStop = FindVehicle(playerVeh, recognitionDelay);
@@ -415,10 +417,10 @@ namespace IV_EFLC
                 {
                     StopVehicle(vehicleToStop, playerStopped);
                 }
-                else
-                {
-                    UnfreezeVehicle(playerStopped);
-                }
+
+                // Runs whether or not a target was found, so a held vehicle is released even
+                // while other vehicles are behind.
+                UnfreezeVehicle(playerStopped);
             }
             catch (Exception)
             {
