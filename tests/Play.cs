@@ -29,7 +29,9 @@ namespace IV_EFLC.Tests
                 WorkingDirectory = dir,
                 UseShellExecute = false,
                 RedirectStandardInput = true,
-                RedirectStandardOutput = true
+                RedirectStandardOutput = true,
+                // A locale that writes decimals with a comma, as a player's may: the settings files still read alike.
+                EnvironmentVariables = { ["LC_ALL"] = "de_DE.UTF-8" }
             };
             using (Process game = Process.Start(start))
             {

@@ -10,9 +10,9 @@ namespace IV_EFLC.Tests
         [Fact]
         public void AVehicleIsCreatedAtItsSpawnPointWhenThePlayerIsNear()
         {
-            string[] lines = Play.Game("player 100 150 10\nwait 50\n", Ini("[A]\nModel=admiral\nX=100\nY=200\nZ=10\nHeading=90\n"));
+            string[] lines = Play.Game("player 100 150 10\nwait 50\n", Ini("[A]\nModel=admiral\nX=100.5\nY=200\nZ=10\nHeading=90\n"));
 
-            Assert.Contains("vehicle 1 admiral created at (100, 200, 10)", lines);
+            Assert.Contains("vehicle 1 admiral created at (100.5, 200, 10)", lines);
         }
 
         [Fact]

@@ -21,10 +21,10 @@ namespace IV_EFLC.Tests
         [Fact]
         public void ANonNumericWeaponIsReportedAndDroppedAndEachSectionStartsFromTheDefaults()
         {
-            string[] lines = Play.Game("player 0 0 0\nwait 50\n", Ini("[A]\nWeapon=pistol\nAmmo=5\n[B]\nWeapon=10\nX=3\n"));
+            string[] lines = Play.Game("player 0 0 0\nwait 50\n", Ini("[A]\nWeapon=pistol\nAmmo=5\n[B]\nWeapon=10\nX=3.5\n"));
 
             Assert.Contains("text: Invalid weapon ID (must be numeric): pistol", lines);
-            Assert.Equal(new[] { "pickup 1 created: weapon 10 ammo 30 at (3, 0, 0)" }, lines.Where(line => line.StartsWith("pickup")));
+            Assert.Equal(new[] { "pickup 1 created: weapon 10 ammo 30 at (3.5, 0, 0)" }, lines.Where(line => line.StartsWith("pickup")));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using GTA;
 using GTA.Native;
@@ -90,10 +91,10 @@ namespace IV_EFLC
                     currentModel = ""; x = y = z = heading = 0;
                 }
                 else if (line.StartsWith("Model=", StringComparison.OrdinalIgnoreCase)) currentModel = line.Substring(6).Trim();
-                else if (line.StartsWith("X=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(2), out x);
-                else if (line.StartsWith("Y=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(2), out y);
-                else if (line.StartsWith("Z=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(2), out z);
-                else if (line.StartsWith("Heading=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(8), out heading);
+                else if (line.StartsWith("X=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out x);
+                else if (line.StartsWith("Y=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+                else if (line.StartsWith("Z=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out z);
+                else if (line.StartsWith("Heading=", StringComparison.OrdinalIgnoreCase)) float.TryParse(line.Substring(8), NumberStyles.Float, CultureInfo.InvariantCulture, out heading);
             }
 
             // The last section has no following header, so it is flushed here.

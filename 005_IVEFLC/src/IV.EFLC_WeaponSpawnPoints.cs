@@ -1,6 +1,7 @@
 using GTA;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace IV_EFLC
@@ -82,27 +83,27 @@ namespace IV_EFLC
                 {
                     // On a failed parse TryParse writes 0, not the previous value or the default,
                     // e.g. "X=abc" gives X 0.
-                    float.TryParse(trimmed.Substring(2), out x);
+                    float.TryParse(trimmed.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out x);
                 }
                 else if (trimmed.StartsWith("Y=", StringComparison.OrdinalIgnoreCase))
                 {
-                    float.TryParse(trimmed.Substring(2), out y);
+                    float.TryParse(trimmed.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out y);
                 }
                 else if (trimmed.StartsWith("Z=", StringComparison.OrdinalIgnoreCase))
                 {
-                    float.TryParse(trimmed.Substring(2), out z);
+                    float.TryParse(trimmed.Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out z);
                 }
                 else if (trimmed.StartsWith("RotX=", StringComparison.OrdinalIgnoreCase))
                 {
-                    float.TryParse(trimmed.Substring(5), out rotX);
+                    float.TryParse(trimmed.Substring(5), NumberStyles.Float, CultureInfo.InvariantCulture, out rotX);
                 }
                 else if (trimmed.StartsWith("RotY=", StringComparison.OrdinalIgnoreCase))
                 {
-                    float.TryParse(trimmed.Substring(5), out rotY);
+                    float.TryParse(trimmed.Substring(5), NumberStyles.Float, CultureInfo.InvariantCulture, out rotY);
                 }
                 else if (trimmed.StartsWith("RotZ=", StringComparison.OrdinalIgnoreCase))
                 {
-                    float.TryParse(trimmed.Substring(5), out rotZ);
+                    float.TryParse(trimmed.Substring(5), NumberStyles.Float, CultureInfo.InvariantCulture, out rotZ);
                 }
                 else if (trimmed.StartsWith("Ammo=", StringComparison.OrdinalIgnoreCase))
                 {
