@@ -53,7 +53,7 @@ namespace IV_EFLC
             this.Interval = 100;
         }
 
-        private bool IsTriggerPressed()
+        private bool IsControllerShutterPressed()
         {
             XINPUT_STATE state = new XINPUT_STATE();
             // Only the first controller is polled; any nonzero result, such as a disconnected pad,
@@ -81,16 +81,15 @@ namespace IV_EFLC
             if (Player.Character == null || !Player.Character.Exists()) return;
 
             Weapon current = Player.Character.Weapons.Current;
-            Weapon camera = Weapon.Misc_Camera;
             bool shutterPressed = Game.isGameKeyPressed(GameKey.Aim) && Game.isGameKeyPressed(GameKey.Attack);
-            bool controllerShutterPressed = IsTriggerPressed();
+            bool controllerShutterPressed = IsControllerShutterPressed();
 
-            if (current == camera)
+            if (current == Weapon.Misc_Camera)
             {
                 // Hide HUD while aiming the camera (keyboard aim or controller LT)
-                bool ltPressed = Game.isGameKeyPressed(GameKey.Aim) | IsControllerLTPressed();
-                hudHidden = ltPressed;
-                if (ltPressed)
+                bool aimPressed = Game.isGameKeyPressed(GameKey.Aim) | IsControllerLTPressed();
+                hudHidden = aimPressed;
+                if (aimPressed)
                 {
                     Function.Call("DISPLAY_HUD", false);
                     Function.Call("DISPLAY_RADAR", false);
@@ -112,7 +111,7 @@ namespace IV_EFLC
                         triggered = true;
                     }
                 }
-                else if (!shutterPressed && !controllerShutterPressed)
+                else
                 {
                     triggered = false;
                 }
