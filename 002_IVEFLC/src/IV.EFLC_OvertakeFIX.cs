@@ -18,7 +18,7 @@ namespace IV_EFLC
         private Keys LOG_KEY = Keys.O;
 
         private bool displayTextEnabled = false;
-        private bool playerMovedSinceVehicleUnfreeze = true; // True = player moved since last vehicle freeze
+        private bool playerMovedSinceVehicleUnfreeze = true; // True = player moved since last vehicle unfreeze
         private bool canStopNextVehicle = true; // True = player has moved enough to allow new freeze
         private uint playerVehHash;
 
@@ -233,14 +233,14 @@ namespace IV_EFLC
             if (distanceSquared < 0.0001f)
                 return false;
 
-            float inverseDistance = (float)Math.Sqrt(distanceSquared);
+            float distance = (float)Math.Sqrt(distanceSquared);
             float threshold = GetSideDetectionThreshold(veh.Model.Hash);
 
             // Dividing by the length normalizes the offset, so the dot product is the cosine
             // between the player's heading and the direction to the other vehicle; -1 is straight
             // behind. With the default -0.95, only vehicles within about 18 degrees of directly
             // behind count.
-            float dot = Vector3.Dot(playerVeh.Direction, relativePosition / inverseDistance);
+            float dot = Vector3.Dot(playerVeh.Direction, relativePosition / distance);
             return dot <= threshold;
         }
 
@@ -281,7 +281,7 @@ namespace IV_EFLC
         private Vehicle FindVehicle(Vehicle playerVeh, int recognitionDelay)
         {
             Vector3 playerPos = playerVeh.Position;
-            float closestDistanceSq = float.MaxValue;
+            float closestDistance = float.MaxValue;
             Vehicle closestVehicle = null;
 
             // The 40-unit search radius caps the usable gaps: a per-type distance larger than 40
@@ -298,12 +298,11 @@ namespace IV_EFLC
 
                 float distance = (veh.Position - playerPos).Length();
 
-                // Despite its name, closestDistanceSq holds the plain distance, and it is compared
-                // with the plain distance, so the closest in-range vehicle wins.
-                if (distance < closestDistanceSq && IsInDetectionRange(veh, playerVeh, distance, playerPos))
+                // The closest in-range vehicle wins.
+                if (distance < closestDistance && IsInDetectionRange(veh, playerVeh, distance, playerPos))
                 {
                     closestVehicle = veh;
-                    closestDistanceSq = distance;
+                    closestDistance = distance;
                 }
             }
 
@@ -380,14 +379,11 @@ namespace IV_EFLC
                 Vehicle playerVeh = Player.Character.CurrentVehicle;
                 if (playerVeh == null || !playerVeh.Exists()) return;
 
-                if (playerVeh?.Exists() == true)
-                {
-                    playerVehHash = (uint)playerVeh.Model.Hash;
-                    // Reads the .dat file every tick, so edits apply without reloading, at the
-                    // cost of file I/O each frame. A missing file, a missing entry or a short line
-                    // resets all six values to defaults.
-                    LoadVehicleConfig(playerVehHash);
-                }
+                playerVehHash = (uint)playerVeh.Model.Hash;
+                // Reads the .dat file every tick, so edits apply without reloading, at the
+                // cost of file I/O each frame. A missing file, a missing entry or a short line
+                // resets all six values to defaults.
+                LoadVehicleConfig(playerVehHash);
 
                 // Speeds under 0.1 count as stopped, so slight creeping still counts as waiting.
                 bool playerStopped = playerVeh.Speed < 0.1f;
@@ -401,10 +397,7 @@ namespace IV_EFLC
                     // earlier freeze.
                     lastVehicleStopTime = DateTime.Now;
                     
-                    if (!canStopNextVehicle)
-                    {
-                        canStopNextVehicle = true;
-                    }
+                    canStopNextVehicle = true;
                 }
 
                 // While stopped, the vehicle just frozen is ignored for the full delay, so it is not
