@@ -7,7 +7,7 @@ namespace IV_EFLC
 {
     public class SwervingFIX : Script
     {
-        readonly bool ShowBlip = false;
+        readonly bool ShowDisplayText = false;
 
         private bool wasInVehicle = false;
 
@@ -20,13 +20,13 @@ namespace IV_EFLC
         }
         private void HandlingTrainCollision(object sender, EventArgs e)
         {
-            Model elTren1 = new Model(2340978651u);
-            Model elTren2 = new Model(800869680);
+            Model subwayHi = new Model(2340978651u);
+            Model subwayLo = new Model(800869680);
 
             // Rebuilt each tick from both train models, so newly spawned trains are picked up.
             List<Vehicle> vehicles = new List<Vehicle>();
-            vehicles.AddRange(World.GetAllVehicles(elTren1));
-            vehicles.AddRange(World.GetAllVehicles(elTren2));
+            vehicles.AddRange(World.GetAllVehicles(subwayHi));
+            vehicles.AddRange(World.GetAllVehicles(subwayLo));
 
             if (Player.Character.Exists())
             {
@@ -39,12 +39,12 @@ namespace IV_EFLC
                         if (distance <= 12.0f)
                         {
                             Function.Call("SET_CAR_COLLISION", vehicle, true);
-                            if (ShowBlip) Game.DisplayText("TRAIN COLLISION ACTIVATED", 2000);
+                            if (ShowDisplayText) Game.DisplayText("TRAIN COLLISION ACTIVATED", 2000);
                         }
                         else
                         {
                             Function.Call("SET_CAR_COLLISION", vehicle, false);
-                            if (ShowBlip) Game.DisplayText("TRAIN COLLISION DEACTIVATED", 2000);
+                            if (ShowDisplayText) Game.DisplayText("TRAIN COLLISION DEACTIVATED", 2000);
                         }
                     }
                 }
@@ -64,12 +64,12 @@ namespace IV_EFLC
                         if (distance <= 12.0f)
                         {
                             Function.Call("SET_CAR_COLLISION", vehicle, true);
-                            if (ShowBlip) Game.DisplayText("TRAIN COLLISION ACTIVATED", 2000);
+                            if (ShowDisplayText) Game.DisplayText("TRAIN COLLISION ACTIVATED", 2000);
                         }
                         else
                         {
                             Function.Call("SET_CAR_COLLISION", vehicle, false);
-                            if (ShowBlip) Game.DisplayText("TRAIN COLLISION DEACTIVATED", 2000);
+                            if (ShowDisplayText) Game.DisplayText("TRAIN COLLISION DEACTIVATED", 2000);
                         }
                     }
                 }
@@ -84,7 +84,7 @@ namespace IV_EFLC
                     if (vehicle != null && vehicle.Exists())
                     {
                         Function.Call("SET_CAR_COLLISION", vehicle, true);
-                        if (ShowBlip) Game.DisplayText("TRAIN COLLISION ACTIVATED", 2000);
+                        if (ShowDisplayText) Game.DisplayText("TRAIN COLLISION ACTIVATED", 2000);
                     }
                 }
             } 
