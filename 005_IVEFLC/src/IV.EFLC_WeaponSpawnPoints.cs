@@ -258,9 +258,9 @@ namespace IV_EFLC
             public Pickup WeaponPickup { get; }
             public Vector3 SpawnPosition { get; }
 
-            public ActivePickup(Pickup weapon, Vector3 spawnPosition)
+            public ActivePickup(Pickup weaponPickup, Vector3 spawnPosition)
             {
-                WeaponPickup = weapon;
+                WeaponPickup = weaponPickup;
                 SpawnPosition = spawnPosition;
             }
         }
